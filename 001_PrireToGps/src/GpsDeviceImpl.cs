@@ -145,8 +145,8 @@ namespace PrireTo.Gps
 				// are filled in so the returned waypoint is still complete.
 				wayPoint.Longitude = GpsWayPoint.NullPosition;
 				wayPoint.Latitude = GpsWayPoint.NullPosition;
-				wayPoint.GridType = GpsWayPoint.Grid.Degree;
-				wayPoint.DatumType = GpsWayPoint.Datum.WGS84;
+				wayPoint.GridType = GpsWayPoint.Grid.NO_GRID;
+				wayPoint.DatumType = GpsWayPoint.Datum.WGS_84;
 
 			}
 			return wayPoint;

@@ -195,8 +195,7 @@ namespace PrireTo.Gps.Common
 
 		public string LatitudeAsString
 		{
-			// The decimal separator is the current culture's, so under a comma culture the '.'
-			// search fails and the text is cut at five characters.
+			// The decimal separator is the current culture's, and TrimEnd looks for that one.
 			get { return TrimEnd(Latitude.ToString()); }
 			set
 			{
@@ -231,9 +230,9 @@ namespace PrireTo.Gps.Common
 
 		private string TrimEnd(string toTrim)
 		{
-			int decimalIndex = toTrim.IndexOf('.');
+			int decimalIndex = toTrim.IndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, StringComparison.Ordinal);
 			// Keeps at most five digits after the decimal point, e.g. "41.8781136" becomes
-			// "41.87811". If there's no '.', IndexOf gives -1 and the cut falls at five
+			// "41.87811". If there's no separator, IndexOf gives -1 and the cut falls at five
 			// characters.
 			int endIndex = (decimalIndex + 6 > toTrim.Length) ? toTrim.Length : decimalIndex + 6;
 			return toTrim.Substring(0, endIndex);

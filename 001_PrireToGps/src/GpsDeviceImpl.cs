@@ -62,6 +62,9 @@ namespace PrireTo.Gps
 				parser.OnGpsFix -= new OnGpsFix(this.ListenForGpsFix);
 				parser.PortEnabled = false;
 				parser.Dispose();
+				// The timer goes with the parser, so it no longer fires or holds this object.
+				oneShotTimer.Dispose();
+				GpsStatus = false;
 				// Clearing the field lets a second call, or the finalizer after an explicit call,
 				// do nothing.
 				parser = null;
@@ -207,6 +210,9 @@ namespace PrireTo.Gps
 		/// </summary>
 		public void StartGps()
 		{
+			// A parser and timer from an earlier start are released first.
+			DisposeParser();
+
 			// create object to parse gps feed
 			parser = new NmeaParser();
 

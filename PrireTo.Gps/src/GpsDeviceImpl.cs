@@ -126,17 +126,9 @@ namespace PrireTo.Gps
 				GpsFix gpsFix = parser.GetGpsFix(3000, 2);
 				Position gpsPosition = gpsFix.Position;
 
-				double lat = gpsPosition.Latitude;
-				string latStr = lat.ToString();
-
-				double lon = gpsPosition.Longitude;
-				string lonStr = lon.ToString();
-
-				DateTime utcDt = gpsFix.UTC;
-
 				// Populate waypoint
-				wayPoint.Latitude = lat;
-				wayPoint.Longitude = lon;
+				wayPoint.Latitude = gpsPosition.Latitude;
+				wayPoint.Longitude = gpsPosition.Longitude;
 				wayPoint.GridType = gpsPosition.Grid;
 				wayPoint.DatumType = gpsPosition.Datum;
 
@@ -174,10 +166,9 @@ namespace PrireTo.Gps
 			toPosition.Longitude = toPoint.Longitude;
 			toPosition.Datum = toPoint.DatumType;
 
-			double dm = fromPosition.Distance(toPosition, DistanceMethod.Percise);
+			double meters = fromPosition.Distance(toPosition, DistanceMethod.Percise);
 			// One metre is 0.000621371192237334 miles, so 1609.344 m gives 1.0 mile.
-			double miles = dm * 0.000621371192237334; // convert meters to miles
-			return miles;
+			return meters * 0.000621371192237334; // convert meters to miles
 
 		}
 
@@ -200,8 +191,7 @@ namespace PrireTo.Gps
 			toPosition.Longitude = toPoint.Longitude;
 			toPosition.Datum = toPoint.DatumType;
 
-			double dm = fromPosition.Bearing(toPosition, DistanceMethod.Percise);
-			return dm;
+			return fromPosition.Bearing(toPosition, DistanceMethod.Percise);
 
 		}
 
